@@ -194,10 +194,10 @@ namespace HollowCoreQuantities
                     }
                     else
                     {
-                        // The edge's start point is tested against the full-width edges. An edge
+                        // The edge's midpoint is tested against the full-width edges. An edge
                         // sitting on the original minY or maxY line is the uncut slab side.
-                        if (Math.Abs(first.Y - minimumY) > DimensionTolerance && 
-                            Math.Abs(first.Y - maximumY) > DimensionTolerance)
+                        if (Math.Abs((first.Y + second.Y) * 0.5 - minimumY) > DimensionTolerance && 
+                            Math.Abs((first.Y + second.Y) * 0.5 - maximumY) > DimensionTolerance)
                         {
                             LengthOfSideSawing += length;
                         }
@@ -260,8 +260,8 @@ namespace HollowCoreQuantities
                                         recessContourCurrDetourPt = edgeEnding;
                                     }
                                 }
-                                // edgeStarting and edgeEnding keep their values from the last
-                                // successful trim, because the trim call writes them by ref.
+                                // The trim sets edgeStarting and edgeEnding to null when no
+                                // part of the edge lies inside the hull.
                                 if (edgeStarting != null && edgeEnding != null)
                                 {
                                     //add the length of the trimmed edge
