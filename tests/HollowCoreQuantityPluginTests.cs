@@ -28,26 +28,26 @@ namespace HollowCoreQuantities.Tests
                 .GetExports<ICustomPropertyPlugin, IDictionary<string, object>>()
                 .ToDictionary(plugin => (string) plugin.Metadata["CustomProperty"], plugin => plugin.Value);
 
-        private static ICustomPropertyPlugin Open(string modelFile, string property)
-        {
-            ModelFile.Load(Path.Combine(AppContext.BaseDirectory, modelFile));
-            return Plugins["CUSTOM." + property];
-        }
-
         private static double Quantity(string modelFile, string property, int objectId)
         {
-            return Open(modelFile, property).GetDoubleProperty(objectId);
+            Load(modelFile);
+            return Plugins[property].GetDoubleProperty(objectId);
+        }
+
+        private static void Load(string modelFile)
+        {
+            ModelFile.Load(Path.Combine(AppContext.BaseDirectory, modelFile));
         }
 
         [Theory]
-        [InlineData("HC_GROSS_AREA", 1, 6000 * 1200)]
-        [InlineData("HC_NET_AREA", 2, 6000 * 1200 - 500 * 1200 / 2 - 500 * 300 - 400 * 400)]
-        [InlineData("HC_OPENINGS_L", 2, 300 + 500 + 300 + 500 + 4 * 400)]
-        [InlineData("HC_RECESSES_L", 2, 2 * (600 + 400))]
-        [InlineData("HC_SAWINGS_SIDE", 3, 6003.332)] // the hypotenuse of 6000 and 200
-        [InlineData("HC_SAWINGS_END_L", 2, 1300)] // the hypotenuse of 500 and 1200
-        [InlineData("HC_SAWINGS_END_N", 2, 1)]
-        [InlineData("HC_INSUL_CUT_L", 2, 200 + 500 + 200)]
+        [InlineData("CUSTOM.HC_GROSS_AREA", 1, 6000 * 1200)]
+        [InlineData("CUSTOM.HC_NET_AREA", 2, 6000 * 1200 - 500 * 1200 / 2 - 500 * 300 - 400 * 400)]
+        [InlineData("CUSTOM.HC_OPENINGS_L", 2, 300 + 500 + 300 + 500 + 4 * 400)]
+        [InlineData("CUSTOM.HC_RECESSES_L", 2, 2 * (600 + 400))]
+        [InlineData("CUSTOM.HC_SAWINGS_SIDE", 3, 6003.332)] // the hypotenuse of 6000 and 200
+        [InlineData("CUSTOM.HC_SAWINGS_END_L", 2, 1300)] // the hypotenuse of 500 and 1200
+        [InlineData("CUSTOM.HC_SAWINGS_END_N", 2, 1)]
+        [InlineData("CUSTOM.HC_INSUL_CUT_L", 2, 200 + 500 + 200)]
         public void EachPropertyMeasuresTheSampleSlab(string property, int assemblyId, double expected)
         {
             Assert.Equal(expected, Quantity(SampleModel, property, assemblyId), 3);
@@ -56,9 +56,9 @@ namespace HollowCoreQuantities.Tests
         [Fact]
         public void IdsThatSelectNoAssemblyGiveZero()
         {
-            foreach (string property in Plugins.Keys)
+            Load(SampleModel);
+            foreach (var plugin in Plugins.Values)
             {
-                var plugin = Open(SampleModel, property.Substring("CUSTOM.".Length));
                 // 11 is a part, 999 selects nothing.
                 foreach (int objectId in new[] { 11, 999 })
                 {
@@ -72,7 +72,8 @@ namespace HollowCoreQuantities.Tests
         [Fact]
         public void IntegerGetterTruncatesAndStringGetterIsInvariant()
         {
-            var plugin = Open(SampleModel, "HC_SAWINGS_SIDE");
+            Load(SampleModel);
+            var plugin = Plugins["CUSTOM.HC_SAWINGS_SIDE"];
             var culture = CultureInfo.CurrentCulture;
             CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             try
@@ -90,7 +91,7 @@ namespace HollowCoreQuantities.Tests
         public void SlabAlongGlobalYGivesTheSameQuantitiesAsAlongX()
         {
             // Slab 5 is slab 3 turned to run along Y, with its own coordinate system.
-            foreach (string property in Plugins.Keys.Select(name => name.Substring("CUSTOM.".Length)))
+            foreach (string property in Plugins.Keys)
             {
                 Assert.Equal(Quantity(SampleModel, property, 3), Quantity(TestModel, property, 5), 6);
             }
@@ -100,23 +101,23 @@ namespace HollowCoreQuantities.Tests
         public void SectionInTwoPiecesTakesTheConvexHullAsOuterContour()
         {
             // The gap between the pieces lies inside the hull, so it is no notch.
-            Assert.Equal(0, Quantity(TestModel, "HC_OPENINGS_L", 6));
-            Assert.Equal((3500 + 2300) * 1200, Quantity(TestModel, "HC_NET_AREA", 6), 3);
+            Assert.Equal(0, Quantity(TestModel, "CUSTOM.HC_OPENINGS_L", 6));
+            Assert.Equal((3500 + 2300) * 1200, Quantity(TestModel, "CUSTOM.HC_NET_AREA", 6), 3);
         }
 
         [Fact]
         public void RecessOverTheSlabEdgeCountsItsPartInsideAndTheEdgeAcrossItsMouth()
         {
-            Assert.Equal(200 + 600 + 200 + 600, Quantity(TestModel, "HC_RECESSES_L", 7), 3);
+            Assert.Equal(200 + 600 + 200 + 600, Quantity(TestModel, "CUSTOM.HC_RECESSES_L", 7), 3);
         }
 
         [Fact]
         public void SquareEndsAreNoEndSawingsAndOnlyConcreteSecondariesWidenTheGrossArea()
         {
-            Assert.Equal(0, Quantity(SampleModel, "HC_SAWINGS_END_N", 1));
-            Assert.Equal(0, Quantity(SampleModel, "HC_SAWINGS_END_L", 1));
+            Assert.Equal(0, Quantity(SampleModel, "CUSTOM.HC_SAWINGS_END_N", 1));
+            Assert.Equal(0, Quantity(SampleModel, "CUSTOM.HC_SAWINGS_END_L", 1));
             // Slab 2's concrete end adds 200 to its length; its insulation, 500 out, adds nothing.
-            Assert.Equal((6000 + 200) * 1200, Quantity(SampleModel, "HC_GROSS_AREA", 2), 3);
+            Assert.Equal((6000 + 200) * 1200, Quantity(SampleModel, "CUSTOM.HC_GROSS_AREA", 2), 3);
         }
     }
 }
