@@ -23,7 +23,7 @@ namespace HollowCoreQuantities.Example
             ModelFile.Load(args[0]);
             var container = new CompositionContainer(new DirectoryCatalog(AppContext.BaseDirectory, "HollowCoreQuantities.dll"));
             var plugins = container.GetExports<ICustomPropertyPlugin, IDictionary<string, object>>()
-                .OrderBy(plugin => (string) plugin.Metadata["CustomProperty"], StringComparer.Ordinal);
+                .OrderBy(plugin => (string) plugin.Metadata["CustomProperty"], StringComparer.Ordinal).ToList();
             foreach (string argument in args.Skip(1))
             {
                 int objectId = int.Parse(argument, CultureInfo.InvariantCulture);
