@@ -51,57 +51,61 @@ namespace HollowCoreQuantities
                 // and the plane's Y axis points opposite to the part's X cross Y normal. Every
                 // min/max and slice level below depends on this plane being set.
                 Model.GetWorkPlaneHandler().SetCurrentTransformationPlane(new TransformationPlane(GetHollowCoreSlabCoordinateSystem(castUnitMainPart)));
-
-                List<Part> parts; List<Part> insulations;
-                CollectCastUnitParts(castUnit, castUnitMainPart, out parts, out insulations);
-                
-                //slice the main part and get the original width and the slicing level
-                double minY, maxY;
-                // The Y extent comes from the main part only. The slice level is found on a
-                // section through the middle of the X range.
-                double sliceLevelZ = GetSlabOriginalWidthAndSlicingZ(castUnitMainPart, out minY, out maxY);
-
-                //calculate the gross area
-                var extrema = GetSlabExtrema(parts);
-                var width = extrema.MaxPoint.X - extrema.MinPoint.X;
-                // The X extent includes the concrete secondaries, while the Y extent is the main
-                // part's. For example, 1200 by 6000 gives 7,200,000 square units.
-                GrossArea = width * (maxY - minY);
-                
-                //slice the tendon-cut part and get a hold of the notches and openings
-                var tendonCutsShadow = GetShadowRegionBySlicingPart(castUnitMainPart, sliceLevelZ);
-                if (tendonCutsShadow != null)
+                try
                 {
-                    //calculate the net area
-                    var outerConvexHull = tendonCutsShadow.GetConvexHull();
-                    // More than one loop at the slice level means the section is split into
-                    // pieces, so the convex hull stands in as the outer contour. A single loop
-                    // uses its real exterior outline.
-                    var outerContour = tendonCutsShadow.AreaPolygons.Count > 1 
-                        ? outerConvexHull 
-                        : new Polygon(tendonCutsShadow.AreaPolygons[0].ExteriorContour.Vertices);
-                    // The net area is the sliced region's own area, so openings and notches are
-                    // already subtracted.
-                    NetArea = tendonCutsShadow.GetArea();
+                    List<Part> parts; List<Part> insulations;
+                    CollectCastUnitParts(castUnit, castUnitMainPart, out parts, out insulations);
+                
+                    //slice the main part and get the original width and the slicing level
+                    double minY, maxY;
+                    // The Y extent comes from the main part only. The slice level is found on a
+                    // section through the middle of the X range.
+                    double sliceLevelZ = GetSlabOriginalWidthAndSlicingZ(castUnitMainPart, out minY, out maxY);
 
-                    //calculate the perimeter of openings
-                    PerimeterOfOpenings = 0;
-                    PerimeterOfOpenings += CalculatePerimeterOfExteriorOpenings(outerContour, outerConvexHull);
-                    PerimeterOfOpenings += CalculatePerimeterOfInteriorOpenings(tendonCutsShadow);
+                    //calculate the gross area
+                    var extrema = GetSlabExtrema(parts);
+                    var width = extrema.MaxPoint.X - extrema.MinPoint.X;
+                    // The X extent includes the concrete secondaries, while the Y extent is the main
+                    // part's. For example, 1200 by 6000 gives 7,200,000 square units.
+                    GrossArea = width * (maxY - minY);
+                
+                    //slice the tendon-cut part and get a hold of the notches and openings
+                    var tendonCutsShadow = GetShadowRegionBySlicingPart(castUnitMainPart, sliceLevelZ);
+                    if (tendonCutsShadow != null)
+                    {
+                        //calculate the net area
+                        var outerConvexHull = tendonCutsShadow.GetConvexHull();
+                        // More than one loop at the slice level means the section is split into
+                        // pieces, so the convex hull stands in as the outer contour. A single loop
+                        // uses its real exterior outline.
+                        var outerContour = tendonCutsShadow.AreaPolygons.Count > 1 
+                            ? outerConvexHull 
+                            : new Polygon(tendonCutsShadow.AreaPolygons[0].ExteriorContour.Vertices);
+                        // The net area is the sliced region's own area, so openings and notches are
+                        // already subtracted.
+                        NetArea = tendonCutsShadow.GetArea();
 
-                    //calculate the perimeter of recesses
-                    PerimeterOfRecesses = CalculatePerimeterOfRecesses(castUnitMainPart, extrema.MinPoint.Z, extrema.MaxPoint.Z, outerConvexHull);
+                        //calculate the perimeter of openings
+                        PerimeterOfOpenings = 0;
+                        PerimeterOfOpenings += CalculatePerimeterOfExteriorOpenings(outerContour, outerConvexHull);
+                        PerimeterOfOpenings += CalculatePerimeterOfInteriorOpenings(tendonCutsShadow);
+
+                        //calculate the perimeter of recesses
+                        PerimeterOfRecesses = CalculatePerimeterOfRecesses(castUnitMainPart, extrema.MinPoint.Z, extrema.MaxPoint.Z, outerConvexHull);
                     
-                    //calculate the sawings
-                    CalculateSawings(minY, maxY, outerContour);
+                        //calculate the sawings
+                        CalculateSawings(minY, maxY, outerContour);
 
-                    // The convex hull acts as the slab outline for the insulation cuts, so
-                    // insulation lying along hull edges is not counted.
-                    LengthOfInsulationRemovals = CalculateLengthOfInsulationRemovals(insulations, outerConvexHull);
+                        // The convex hull acts as the slab outline for the insulation cuts, so
+                        // insulation lying along hull edges is not counted.
+                        LengthOfInsulationRemovals = CalculateLengthOfInsulationRemovals(insulations, outerConvexHull);
+                    }
                 }
-
-                //restore the original work plane
-                Model.GetWorkPlaneHandler().SetCurrentTransformationPlane(savedWorkPlane);
+                finally
+                {
+                    //restore the original work plane
+                    Model.GetWorkPlaneHandler().SetCurrentTransformationPlane(savedWorkPlane);
+                }
             }
         }
 
