@@ -225,13 +225,13 @@ namespace HollowCoreQuantities
             {
                 if (child is BooleanPart)
                 {
-                    var operability = ((BooleanPart) child).OperativePart;
-                    Solid solid = operability.GetSolid();
+                    var operativePart = ((BooleanPart) child).OperativePart;
+                    Solid solid = operativePart.GetSolid();
                     // A cut that reaches the slab bottom within tolerance is treated as an opening
                     // and left to the opening perimeters.
                     if (solid.MinimumPoint.Z > minZ + DimensionTolerance)
                     {
-                        ShadowRegion recessShadow = GetShadowRegionBySlicingPart(operability, maxZ - DimensionTolerance);
+                        ShadowRegion recessShadow = GetShadowRegionBySlicingPart(operativePart, maxZ - DimensionTolerance);
                         if (recessShadow != null && recessShadow.AreaPolygons.Count > 0)
                         {
                             // Only the first loop of the recess section is measured.
@@ -313,7 +313,7 @@ namespace HollowCoreQuantities
             Point contourCurrPt = exteriorContour.Vertices[firstEdge > 0 ? firstEdge-1 : exteriorContour.Vertices.Count-1];
             Point contourDetourPt = null;
             double result = 0;
-            List<Point> detourpoints = null;
+            List<Point> detourPoints = null;
             // Runs for vertex count plus one steps, so the first edge is visited again and a notch
             // ending there is closed.
             for (int i = firstEdge; i < firstEdge + exteriorContour.Vertices.Count + 1; i++)
@@ -333,7 +333,7 @@ namespace HollowCoreQuantities
                 {
                     // Closes the notch with the length along the hull from where it left the hull
                     // to where it rejoined it.
-                    result += convexHull.GetPerimeterAlongConvexHull(contourDetourPt, contourCurrPt, ref detourpoints);
+                    result += convexHull.GetPerimeterAlongConvexHull(contourDetourPt, contourCurrPt, ref detourPoints);
                     contourDetourPt = null;
                 }
                 contourCurrPt = nextpt;
