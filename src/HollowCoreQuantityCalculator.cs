@@ -149,8 +149,6 @@ namespace HollowCoreQuantities
                         Point extContourCurrPt = contour.Vertices[contour.Vertices.Count - 1];
                         foreach (Point extContourNewPt in contour.Vertices)
                         {
-                            Vector vector = new Vector(extContourNewPt - extContourCurrPt);
-                            vector.Normalize();
                             convexHull.TrimLineByConvexHull(extContourCurrPt, extContourNewPt, ref starting, ref ending);
                             // The trimmed segment counts only when part of it falls inside the
                             // hull and it does not run along a hull edge.
@@ -421,7 +419,7 @@ namespace HollowCoreQuantities
             return shadow;
         }
         
-        private Tekla.Structures.Geometry3d.AABB GetSlabExtrema(List<Part> parts)
+        private AABB GetSlabExtrema(List<Part> parts)
         {
             // Grows a box over the min and max points of every part. An empty list leaves the
             // default box.
