@@ -138,7 +138,7 @@ namespace HollowCoreQuantities
                 var solid = insulation.GetSolid();
                 // The level is 0.5 times (min Z + max Z), which is the mid-height of the
                 // insulation part. For example, Z from 0 to 80 gives a slice at 40.
-                var extentShadow = GetShadowRegionBySlicingPart(insulation, DimensionTolerance * (solid.MinimumPoint.Z + solid.MaximumPoint.Z));
+                var extentShadow = GetShadowRegionBySlicingPart(insulation, (solid.MinimumPoint.Z + solid.MaximumPoint.Z) * 0.5);
                 if (extentShadow != null)
                 {
                     foreach (var areaPolygon in extentShadow.AreaPolygons)
